@@ -1,0 +1,6 @@
+namespace RFA_Extractor
+{
+	public class UncompressedRFA : RFA
+	{
+	}
+}
