@@ -99,7 +99,7 @@ namespace RFA_Extractor
 
 			try
 			{
-				System.String File_ID = new string(RFAReader.ReadChars(28));
+				System.String File_ID = System.Text.Encoding.ASCII.GetString(RFAReader.ReadBytes(28));
 				if (File_ID == "Refractor2 FlatArchive 1.1  ")
 				{
 					rfa = new UncompressedRFA();
