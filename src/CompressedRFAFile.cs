@@ -185,8 +185,10 @@ namespace RFA_Extractor
 		int GetFirstDNCC(byte[] data, ref int position)
 		{
 			int result = data[position++];
-			if (result > 0)
+			if (result > 15)
 				return result-position-16;
+			if (result > 0)
+				return result+3;
 
 			result = 18;
 			while (data[position++] == 0)
