@@ -303,7 +303,7 @@ namespace RFA_Extractor
 			{
 				// One stream is opened for the whole run and shared by every entry. Each exit path
 				// below closes it.
-				RFA = new FileStream(m_RFA.FileName, FileMode.Open);
+				RFA = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
 			}
 			catch
 			{
@@ -424,7 +424,7 @@ namespace RFA_Extractor
 			FileStream RFA;
 			try
 			{
-				RFA = new FileStream(m_RFA.FileName, FileMode.Open);
+				RFA = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
 			}
 			catch
 			{

@@ -87,7 +87,7 @@ namespace RFA_Extractor
 			System.IO.FileStream RFAFile;
 			try
 			{
-				RFAFile = new System.IO.FileStream(filepath, System.IO.FileMode.Open);
+				RFAFile = new System.IO.FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			}
 			catch (Exception e)
 			{

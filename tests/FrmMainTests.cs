@@ -109,6 +109,11 @@ namespace RFA_Extractor.Tests
 			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
 		}
 
+		private static FileStream Reading(string name)
+		{
+			return new FileStream(Archive(name), FileMode.Open, FileAccess.Read, FileShare.Read);
+		}
+
 		private void Extract(string menuItem, params string[] prompts)
 		{
 			((FolderBrowserDialog) Field(Field(m_Form, "m_FolderDialog"), "m_Dialog")).SelectedPath = m_Out;
@@ -196,8 +201,12 @@ namespace RFA_Extractor.Tests
 		[InlineData("packed.rfa")]
 		public void ExtractAllWritesEveryEntryIntoItsSubfolders(string archive)
 		{
-			Open(Archive(archive));
-			Extract("menuExtractAll");
+			// Another program reading the archive lets others only read it, as a read-only file does.
+			using (Reading(archive))
+			{
+				Open(Archive(archive));
+				Extract("menuExtractAll");
+			}
 
 			Assert.Equal(new[] { "data/maps/level.con", "data/notes.TXT", "readme.txt" }, Written(m_Out));
 			Assert.Equal(Level, Read("data/maps/level.con"));
@@ -211,9 +220,12 @@ namespace RFA_Extractor.Tests
 		[InlineData("cmenuExtract")]
 		public void ExtractSelectedWritesOnlyTheSelectedEntries(string menuItem)
 		{
-			Open(Archive("packed.rfa"));
-			Select("data/notes.TXT", "readme.txt");
-			Extract(menuItem);
+			using (Reading("packed.rfa"))
+			{
+				Open(Archive("packed.rfa"));
+				Select("data/notes.TXT", "readme.txt");
+				Extract(menuItem);
+			}
 
 			Assert.Equal(new[] { "data/notes.TXT", "readme.txt" }, Written(m_Out));
 			Assert.Equal(Notes, Read("data/notes.TXT"));
