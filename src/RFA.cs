@@ -39,12 +39,12 @@ namespace RFA_Extractor
 
 		protected bool ReadDirectory()
 		{
-			int DirectoryOffset = m_Reader.ReadInt32();
-			if (DirectoryOffset > m_Stream.Length - 32 && DirectoryOffset < m_Stream.Position)
-				return false;
-
 			try
 			{
+				int DirectoryOffset = m_Reader.ReadInt32();
+				if (DirectoryOffset > m_Stream.Length - 32 && DirectoryOffset < m_Stream.Position)
+					return false;
+
 				m_Stream.Seek(DirectoryOffset, SeekOrigin.Begin);
 				m_NumberOfFiles = m_Reader.ReadInt32();
 				if (m_NumberOfFiles < 0 || m_NumberOfFiles > m_Stream.Length - m_Stream.Position)
