@@ -386,9 +386,10 @@ namespace RFA_Extractor
 					if (!Directory.Exists(path[i])) Directory.CreateDirectory(path[i]);
 					Directory.SetCurrentDirectory(path[i]);
 				}
-				FileStream current = new FileStream(path[path.Length - 1], FileMode.Create);
-				current.Write(file.GetOutputData(rfastream), 0, file.FileSize);
-				current.Close();
+				using (FileStream current = new FileStream(path[path.Length - 1], FileMode.Create))
+				{
+					current.Write(file.GetOutputData(rfastream), 0, file.FileSize);
+				}
 			}
 			catch
 			{
