@@ -298,12 +298,12 @@ namespace RFA_Extractor
 				MessageBox.Show(this, "Invalid location");
 				return;
 			}
-			FileStream RFA;
+			FileStream rfaStream;
 			try
 			{
 				// One stream is opened for the whole run and shared by every entry. Each exit path
 				// below closes it.
-				RFA = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
+				rfaStream = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
 			}
 			catch
 			{
@@ -313,14 +313,14 @@ namespace RFA_Extractor
 			foreach (ListViewItem item in listFiles.Items)
 			{
 				statusBar.Text = "Extracting " + item.Text;
-				if (!ExtractFile(item.Text, RFA))
+				if (!ExtractFile(item.Text, rfaStream))
 				{
-					RFA.Close();
+					rfaStream.Close();
 					statusBar.Text = "Extraction aborted";
 					return;
 				}
 			}
-			RFA.Close();
+			rfaStream.Close();
 			statusBar.Text = "Extraction complete";
 		}
 
@@ -422,10 +422,10 @@ namespace RFA_Extractor
 				MessageBox.Show(this, "Invalid location");
 				return;
 			}
-			FileStream RFA;
+			FileStream rfaStream;
 			try
 			{
-				RFA = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
+				rfaStream = new FileStream(m_RFA.FileName, FileMode.Open, FileAccess.Read);
 			}
 			catch
 			{
@@ -435,14 +435,14 @@ namespace RFA_Extractor
 			foreach (ListViewItem item in listFiles.SelectedItems)
 			{
 				statusBar.Text = "Extracting " + item.Text;
-				if (!ExtractFile(item.Text, RFA))
+				if (!ExtractFile(item.Text, rfaStream))
 				{
-					RFA.Close();
+					rfaStream.Close();
 					statusBar.Text = "Extraction aborted";
 					return;
 				}
 			}
-			RFA.Close();
+			rfaStream.Close();
 			statusBar.Text = "Extraction complete";
 		}
 

@@ -84,10 +84,10 @@ namespace RFA_Extractor
 
 		public static RFA Open(string filepath)
 		{
-			System.IO.FileStream RFAFile;
+			System.IO.FileStream RFAStream;
 			try
 			{
-				RFAFile = new System.IO.FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+				RFAStream = new System.IO.FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			}
 			catch (Exception e)
 			{
@@ -95,7 +95,7 @@ namespace RFA_Extractor
 			}
 
 			RFA rfa;
-			System.IO.BinaryReader RFAReader = new System.IO.BinaryReader(RFAFile);
+			System.IO.BinaryReader RFAReader = new System.IO.BinaryReader(RFAStream);
 
 			try
 			{
@@ -106,7 +106,7 @@ namespace RFA_Extractor
 				}
 				else
 				{
-					RFAFile.Seek(0, System.IO.SeekOrigin.Begin);
+					RFAStream.Seek(0, System.IO.SeekOrigin.Begin);
 					rfa = new CompressedRFA();
 				}
 			}
