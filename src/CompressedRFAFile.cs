@@ -37,7 +37,7 @@ namespace RFA_Extractor
 			if (sections < 0 || sections > (inputstream.Length - inputstream.Position) / 12)
 				return null;
 
-			m_SectionInfo = new CompressedSectionInfo[(uint) sections];
+			m_SectionInfo = new CompressedSectionInfo[sections];
 			for (int i = 0; i < sections; i++)
 			{
 				m_SectionInfo[i] = new CompressedSectionInfo(reader);
@@ -45,7 +45,7 @@ namespace RFA_Extractor
 
 			m_SectionHeaderSize = (int) inputstream.Position - m_FileLocation;
 
-			byte [] data = new byte[(uint) m_FileSize];
+			byte [] data = new byte[m_FileSize];
 			m_BytesDecompressed = 0;
 			for (int i = 0; i < sections; i++)
 			{
@@ -73,7 +73,7 @@ namespace RFA_Extractor
 				return false;
 			stream.Seek(sectionStart, SeekOrigin.Begin);
 
-			byte [] inputdata = new byte[(uint) m_SectionInfo[sectionnumber].CompressedSize];
+			byte [] inputdata = new byte[m_SectionInfo[sectionnumber].CompressedSize];
 			stream.Read(inputdata, 0, m_SectionInfo[sectionnumber].CompressedSize);
 
 

@@ -12,7 +12,7 @@ namespace RFA_Extractor
 				if (m_FileLocation < 0 || m_ArchiveSize < 0 || m_ArchiveSize > inputstream.Length - m_FileLocation)
 					return null;
 				inputstream.Seek(m_FileLocation, SeekOrigin.Begin);
-				output = new byte[(uint) m_ArchiveSize];
+				output = new byte[m_ArchiveSize];
 				inputstream.Read(output, 0, m_ArchiveSize);
 			}
 			catch
